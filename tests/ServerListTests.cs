@@ -67,7 +67,8 @@ public class ServerListTests
     public void RefreshListsTheLobbiesOfThisBuildThatLetAPlayerIn()
     {
         Program.Host("Frank", 4, Build, new Steamworks.Data.Image { Width = 2, Height = 2, Data = new byte[16] });
-        Transform row = Refresh().Single(candidate => Program.Text(candidate, "LobbyName") == "Lobby of Frank");
+        Refresh();
+        Transform row = Row("Frank");
         Assert.Equal("1/4", Program.Text(row, "LobbyPlayerCount"));
         Assert.Equal(2, row.Find("LobbyImg").GetComponent<UnityEngine.UI.Image>().sprite.texture.height);
         Assert.Equal(Quaternion.Euler(0, 0, -180), row.Find("LobbyImg").GetComponent<RectTransform>().localRotation);
@@ -80,14 +81,12 @@ public class ServerListTests
         Program.Host("Grace", 1, Build, null);
         Program.Host("Heidi", 4, "another build", null);
         Program.Host("Ivan", 4, Build, null);
-        List<Transform> first = Refresh();
+        Refresh();
+        List<Transform> first = Program.Rows();
         Program.Click("Image/RefreshLobbiesButton");
-        List<Transform> second = Program.Rows();
-        string[] names = second.Select(row => Program.Text(row, "LobbyName")).ToArray();
-        Assert.DoesNotContain("Lobby of Grace", names);
-        Assert.DoesNotContain("Lobby of Heidi", names);
-        Assert.Equal(names.Distinct(), names);
-        Assert.Null(second[names.ToList().IndexOf("Lobby of Ivan")].Find("LobbyImg").GetComponent<UnityEngine.UI.Image>().sprite);
+        Assert.Null(Row("Grace"));
+        Assert.Null(Row("Heidi"));
+        Assert.Null(Row("Ivan").Find("LobbyImg").GetComponent<UnityEngine.UI.Image>().sprite);
         Assert.All(first, row => Assert.Null(row.parent));
     }
 
@@ -95,7 +94,8 @@ public class ServerListTests
     public void JoinOnARowJoinsThatLobbyAndOpensTheMainPage()
     {
         Lobby lobby = Program.Host("Judy", 4, Build, null);
-        Transform row = Refresh().Single(candidate => Program.Text(candidate, "LobbyName") == "Lobby of Judy");
+        Refresh();
+        Transform row = Row("Judy");
         Traverse.Create(SteamManager.instance).Field("joinLobby").SetValue(false);
         string log = HostFixture.Capture(row.Find("Button").GetComponent<Button>().onClick.Invoke);
         Assert.Equal(2, lobby.MemberCount);
@@ -147,12 +147,19 @@ public class ServerListTests
     }
 
     /// <summary>
-    /// Join Game, then Refresh on the new list; the rows it shows.
+    /// Join Game, then Refresh on the new list.
     /// </summary>
-    private static List<Transform> Refresh()
+    private static void Refresh()
     {
         Program.JoinGame();
         Program.Click("Image/RefreshLobbiesButton");
-        return Program.Rows();
+    }
+
+    /// <summary>
+    /// The row of the newest list that shows the owner's lobby, if any.
+    /// </summary>
+    private static Transform Row(string owner)
+    {
+        return Program.Rows().SingleOrDefault(row => Program.Text(row, "LobbyName") == "Lobby of " + owner);
     }
 }
