@@ -91,12 +91,17 @@ public class ServerListTests
     }
 
     [Fact]
-    public void JoinOnARowJoinsThatLobbyAndOpensTheMainPage()
+    public void JoinOnARowJoinsThatLobbyAndOpensTheMainPageOnlyWhenItLetsThePlayerIn()
     {
         Lobby lobby = Program.Host("Judy", 4, Build, null);
         Refresh();
         Transform row = Row("Judy");
         Traverse.Create(SteamManager.instance).Field("joinLobby").SetValue(false);
+        lobby.SetJoinable(false);
+        row.Find("Button").GetComponent<Button>().onClick.Invoke();
+        Assert.NotNull(Menu.Find("SaveMenu"));
+        Assert.False(Traverse.Create(SteamManager.instance).Field<bool>("joinLobby").Value);
+        lobby.SetJoinable(true);
         string log = HostFixture.Capture(row.Find("Button").GetComponent<Button>().onClick.Invoke);
         Assert.Equal(2, lobby.MemberCount);
         Assert.NotNull(Menu.Find("Main"));

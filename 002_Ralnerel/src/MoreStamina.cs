@@ -27,7 +27,7 @@ public class MoreStamina : BaseUnityPlugin
     {
         Instance = null;
 
-        if (Instance)
+        if (!Instance)
         {
             Instance = this;
         }

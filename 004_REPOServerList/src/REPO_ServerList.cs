@@ -37,6 +37,7 @@ namespace REPO_ServerList
 
         public static Lobby[] currentLobbyList;
         public static List<Lobby> currentLobbyListWithData;
+        public static int refreshNumber;
 
         private void Awake()
 		{
@@ -129,10 +130,11 @@ namespace REPO_ServerList
         /// </summary>
         public static async Task JoinLobby(Lobby lobby)
         {
+            List<Lobby> lobbiesWithData = currentLobbyListWithData;
             RoomEnter joinResult = await lobby.Join();
             if (joinResult == RoomEnter.Success)
             {
-                currentLobbyListWithData.Add(lobby);
+                lobbiesWithData.Add(lobby);
 
                 lobby.Leave();
             }
@@ -145,6 +147,8 @@ namespace REPO_ServerList
 
         public static async void RefreshLobbies()
         {
+            // A refresh that a newer one has started over stops at its next await.
+            int thisRefresh = ++refreshNumber;
             currentLobbyList = null;
 
             Log.LogInfo("Requested server list");
@@ -165,14 +169,15 @@ namespace REPO_ServerList
 
             lobbyQuery = SteamMatchmaking.LobbyList.FilterDistanceWorldwide();
             currentLobbyList = await lobbyQuery.RequestAsync();
+            if (thisRefresh != refreshNumber) { return; }
 
             if (currentLobbyList != null)
             {
                 Log.LogInfo($"Lobbies getted: {currentLobbyList.Length}");
 
-                // The list is cleared before the join pass, so only lobbies that accept a join
+                // A new list is started before the join pass, so only lobbies that accept a join
                 // during this refresh are shown.
-                currentLobbyListWithData.Clear();
+                currentLobbyListWithData = new List<Lobby>();
 
                 foreach (Lobby lobbyCool in currentLobbyList)
                 {
@@ -185,6 +190,7 @@ namespace REPO_ServerList
                         // locked lobbies are filtered out. The refresh takes longer the more
                         // lobbies match.
                         await JoinLobby(lobbyCool);
+                        if (thisRefresh != refreshNumber) { return; }
                     }
                 }
 
@@ -208,6 +214,7 @@ namespace REPO_ServerList
 							// The row is already named and filled in before this await, so it
 							// exists in the hierarchy even while the avatar is still loading.
 							Steamworks.Data.Image? ownerImg = await filledLobby.Owner.GetMediumAvatarAsync();
+							if (thisRefresh != refreshNumber) { return; }
 		
 							if (ownerImg != null)
 							{
@@ -264,7 +271,8 @@ namespace REPO_ServerList
 
                 Debug.Log("[TryToJoinInLobby]SteamId lobby: " + lobbyIdSteam.ToString());
 
-                await SteamMatchmaking.JoinLobbyAsync(lobbyIdSteam);
+                // A lobby that refuses the join (full, closed or gone) leaves the menus as they are.
+                if (!(await SteamMatchmaking.JoinLobbyAsync(lobbyIdSteam)).HasValue) { return; }
 
                 MenuManager.instance.PageCloseAll();
                 MenuManager.instance.PageOpen(MenuPageIndex.Main);
