@@ -91,11 +91,11 @@ namespace REPO_ServerList
 
                 var canvasGameObjects = serverListBundle.LoadAllAssets<GameObject>();
 
-                foreach (var ca in canvasGameObjects)
+                foreach (var canvasGameObject in canvasGameObjects)
                 {
-                    if (ca.name == "Canvas")
+                    if (canvasGameObject.name == "Canvas")
                     {
-                        ServerListCanvasObject = ca;
+                        ServerListCanvasObject = canvasGameObject;
                         Log.LogInfo("Canvas founded!");
                     }
                 }
@@ -165,9 +165,7 @@ namespace REPO_ServerList
 				}
             }
 
-			LobbyQuery lobbyQuery = SteamMatchmaking.LobbyList;
-
-            lobbyQuery = SteamMatchmaking.LobbyList.FilterDistanceWorldwide();
+			LobbyQuery lobbyQuery = SteamMatchmaking.LobbyList.FilterDistanceWorldwide();
             currentLobbyList = await lobbyQuery.RequestAsync();
             if (thisRefresh != refreshNumber) { return; }
 
@@ -179,17 +177,17 @@ namespace REPO_ServerList
                 // during this refresh are shown.
                 currentLobbyListWithData = new List<Lobby>();
 
-                foreach (Lobby lobbyCool in currentLobbyList)
+                foreach (Lobby lobby in currentLobbyList)
                 {
                     // Only lobbies whose "BuildName" equals this game's version title are probed.
                     // Lobbies from other builds never reach the list.
-                    if (lobbyCool.GetData("BuildName").ToString() == BuildManager.instance.version.title) 
+                    if (lobby.GetData("BuildName").ToString() == BuildManager.instance.version.title) 
                     {
                         // Each lobby is joined and then left, one after another. A lobby enters
                         // currentLobbyListWithData only if the join returned Success, so full or
                         // locked lobbies are filtered out. The refresh takes longer the more
                         // lobbies match.
-                        await JoinLobby(lobbyCool);
+                        await JoinLobby(lobby);
                         if (thisRefresh != refreshNumber) { return; }
                     }
                 }
@@ -204,12 +202,12 @@ namespace REPO_ServerList
 					{
 						if (contentLobbyList != null)
 						{
-							GameObject newLobbyAboba = Instantiate(LobbyObj, contentLobbyList);
+							GameObject newLobbyRow = Instantiate(LobbyObj, contentLobbyList);
 							
-							newLobbyAboba.name = string.Format("Lobby_{0}", lobbyNumber);
+							newLobbyRow.name = string.Format("Lobby_{0}", lobbyNumber);
 
-							newLobbyAboba.transform.Find("LobbyName").GetComponent<TextMeshProUGUI>().text = "Lobby of " + filledLobby.Owner.Name;
-							newLobbyAboba.transform.Find("LobbyPlayerCount").GetComponent<TextMeshProUGUI>().text = $"{filledLobby.MemberCount}/{filledLobby.MaxMembers}";
+							newLobbyRow.transform.Find("LobbyName").GetComponent<TextMeshProUGUI>().text = "Lobby of " + filledLobby.Owner.Name;
+							newLobbyRow.transform.Find("LobbyPlayerCount").GetComponent<TextMeshProUGUI>().text = $"{filledLobby.MemberCount}/{filledLobby.MaxMembers}";
 							
 							// The row is already named and filled in before this await, so it
 							// exists in the hierarchy even while the avatar is still loading.
@@ -221,18 +219,18 @@ namespace REPO_ServerList
 								// The raw Steam avatar bytes are loaded as RGBA32 with no mipmaps
 								// and a linear colour space. Width and height come from the image,
 								// so the byte count matches the texture size.
-								Texture2D texture2DFFFF = new Texture2D((int)ownerImg.Value.Width, (int)ownerImg.Value.Height, TextureFormat.RGBA32, false, true);
-								texture2DFFFF.LoadRawTextureData(ownerImg.Value.Data);
-								texture2DFFFF.Apply();
+								Texture2D avatarTexture = new Texture2D((int)ownerImg.Value.Width, (int)ownerImg.Value.Height, TextureFormat.RGBA32, false, true);
+								avatarTexture.LoadRawTextureData(ownerImg.Value.Data);
+								avatarTexture.Apply();
 								
-								newLobbyAboba.transform.Find("LobbyImg").GetComponent<UnityEngine.UI.Image>().sprite = ConvertToSprite(texture2DFFFF);
+								newLobbyRow.transform.Find("LobbyImg").GetComponent<UnityEngine.UI.Image>().sprite = ConvertToSprite(avatarTexture);
 
                                 // Unity reads raw texture rows from the bottom up. Without this
                                 // half-turn the avatar would be drawn upside down.
-                                newLobbyAboba.transform.Find("LobbyImg").GetComponent<RectTransform>().localRotation = Quaternion.Euler(0, 0, -180);
+                                newLobbyRow.transform.Find("LobbyImg").GetComponent<RectTransform>().localRotation = Quaternion.Euler(0, 0, -180);
 							}
 							
-							Button btn = newLobbyAboba.transform.Find("Button").GetComponent<Button>();
+							Button btn = newLobbyRow.transform.Find("Button").GetComponent<Button>();
 
                             // Copied into a local so that each button's listener keeps its own
                             // lobby.
@@ -242,7 +240,7 @@ namespace REPO_ServerList
 								Join_Lobby_Btn(local.Id.ToString());
 							});
 
-							newLobbyAboba.SetActive(true);
+							newLobbyRow.SetActive(true);
         
 							lobbyNumber++;
 						}
@@ -255,9 +253,9 @@ namespace REPO_ServerList
             }
         }
 
-        public static async void Join_Lobby_Btn(string LobbyId)
+        public static async void Join_Lobby_Btn(string lobbyId)
         {
-            await TryToJoinInLobby(LobbyId);
+            await TryToJoinInLobby(lobbyId);
         }
 
         public static async Task TryToJoinInLobby(string lobbyId)
@@ -344,9 +342,10 @@ namespace REPO_ServerList
 
 					if (gameobject == null) { return; }
 
-                    string llincFIXERRS = "THIS IS FUCKING FIX OF ERRORS IN GAMEDEV, the guys wrote all the interaction with the UI from scratch, because due to these errors below, the vanilla EVENTSYSTEM interaction did not work, I FIX THIS 6 HOURS";
+                    // The game wrote all its UI interaction from scratch, so the vanilla event system
+                    // does not reach the server list. The changes below let it.
 
-                    GameObject FadeGameobject = GameObject.Find("UI/HUD/HUD Canvas/Fade").gameObject;
+                    GameObject FadeGameobject = GameObject.Find("UI/HUD/HUD Canvas/Fade");
 
                     UnityEngine.UI.Image FadeImage = FadeGameobject.GetComponent<UnityEngine.UI.Image>();
 
@@ -354,13 +353,13 @@ namespace REPO_ServerList
                     // raycasting off they no longer swallow clicks meant for the server list.
                     FadeImage.raycastTarget = false;
 
-                    GameObject RenderTextureVideoGameobject = GameObject.Find("UI/HUD/HUD Canvas/Render Texture Video").gameObject;
+                    GameObject RenderTextureVideoGameobject = GameObject.Find("UI/HUD/HUD Canvas/Render Texture Video");
 
-                    RawImage RenderTexture = RenderTextureVideoGameobject.GetComponent<RawImage>();
+                    RawImage RenderTextureVideoImage = RenderTextureVideoGameobject.GetComponent<RawImage>();
 
-                    RenderTexture.raycastTarget = false;
+                    RenderTextureVideoImage.raycastTarget = false;
 
-                    GameObject MainCanvasGameobject = GameObject.Find("UI/UI/Canvas").gameObject;
+                    GameObject MainCanvasGameobject = GameObject.Find("UI/UI/Canvas");
 
                     GraphicRaycaster MainCanvasGraphicRaycaster = MainCanvasGameobject.GetComponent<GraphicRaycaster>();
 
@@ -408,8 +407,6 @@ namespace REPO_ServerList
 
 					UIHUDCanvasComponent.worldCamera = ComponentCopyCameraOverlay;
 
-
-                    string FIXERRSYES = "THIS IS FUCKING FIX OF ERRORS IN GAMEDEV, the guys wrote all the interaction with the UI from scratch, because due to these errors below, the vanilla EVENTSYSTEM interaction did not work, I FIX THIS 6 HOURS";
 
 					gameobject.transform.Find("Mode Header").gameObject.SetActive(false);
                     gameobject.transform.Find("Save File Info").gameObject.SetActive(false);
@@ -469,15 +466,15 @@ namespace REPO_ServerList
         {
             // currentLobby is private, so it is read through reflection. Lobby is a struct, so the
             // copy carries the same lobby id and the calls act on the same Steam lobby.
-            Lobby crLobby = (Lobby)typeof(SteamManager).GetField("currentLobby",
+            Lobby currentLobby = (Lobby)typeof(SteamManager).GetField("currentLobby",
                 BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(SteamManager.instance);
 
             // Both overrides keep the lobby public. Locking and unlocking only change whether it
             // can be joined, so hosted lobbies stay listed.
-            crLobby.SetPublic();
+            currentLobby.SetPublic();
 
-            crLobby.SetJoinable(true);
+            currentLobby.SetJoinable(true);
             return false;
         }
 
@@ -485,13 +482,13 @@ namespace REPO_ServerList
         [HarmonyPatch(typeof(SteamManager), "LockLobby")]
         public static bool OV_SteamManager_LockLobby(SteamManager __instance)
         {
-            Lobby crLobby = (Lobby)typeof(SteamManager).GetField("currentLobby",
+            Lobby currentLobby = (Lobby)typeof(SteamManager).GetField("currentLobby",
                 BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(SteamManager.instance);
 
-            crLobby.SetPublic();
+            currentLobby.SetPublic();
 
-            crLobby.SetJoinable(false);
+            currentLobby.SetJoinable(false);
             return false;
         }
         
