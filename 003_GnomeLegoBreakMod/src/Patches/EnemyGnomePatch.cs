@@ -15,14 +15,12 @@ namespace GnomeLegoBreakMod.Patches
 
         [HarmonyPatch("Awake")]
         [HarmonyPostfix]
-        private static void PatchEnemyGnomeAnimAwake(EnemyGnome __instance)
+        private static void PatchEnemyGnomeAwake(EnemyGnome __instance)
         {
-            {
-                // ToArray gives each gnome its own copy of the clip list.
-                __instance.soundDeath.Sounds = GnomeLegoBreakMod.newBreakSound.ToArray();
-                // 2f is double the unit volume.
-                __instance.soundDeath.Volume = 2f;
-            }
+            // ToArray gives each gnome its own copy of the clip list.
+            __instance.soundDeath.Sounds = GnomeLegoBreakMod.newBreakSound.ToArray();
+            // 2f is double the unit volume.
+            __instance.soundDeath.Volume = 2f;
         }
     }
 }
